@@ -194,7 +194,8 @@ namespace QuariDex
                             BackArt = d.TryGetValue("backArt", out var b) && b is bool backArt && backArt,
                             Admin = d.TryGetValue("admin", out var a) && a is bool isAdmin && isAdmin,
                         }).ToList();
-                        chosen = styles.FirstOrDefault(s => s.Id == Settings.Get("style", ""));
+                        var saved = Settings.Get("style", "");
+                        chosen = styles.FirstOrDefault(s => s.Id == saved);
                     }
                     else
                     {
@@ -261,8 +262,9 @@ namespace QuariDex
         void ShowSides()
         {
             sides.Children.Clear();
-            sides.Visibility = chosen != null && chosen.BackArt ? Visibility.Visible : Visibility.Collapsed;
-            if (sides.Visibility != Visibility.Visible) return;
+            var shown = chosen != null && chosen.BackArt;
+            sides.Visibility = shown ? Visibility.Visible : Visibility.Collapsed;
+            if (!shown) return;
             sides.Children.Add(new TextBlock { Text = T("sides.title"), FontWeight = FontWeights.Bold, TextWrapping = TextWrapping.Wrap });
             sides.Children.Add(Text(T("sides.hint"), Brushes.DimGray));
             SideRow("sides.front", front, "sides.frontLive", art => front = art);

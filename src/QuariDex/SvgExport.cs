@@ -89,12 +89,13 @@ namespace QuariDex
                         {
                             Point(svg.Append('C'), seg.StartingControlPointX - left, top - seg.StartingControlPointY);
                             Point(svg.Append(' '), seg.EndingControlPointX - left, top - seg.EndingControlPointY);
-                            Point(svg.Append(' '), seg.EndNode.PositionX - left, top - seg.EndNode.PositionY);
+                            svg.Append(' ');
                         }
                         else
                         {
-                            Point(svg.Append('L'), seg.EndNode.PositionX - left, top - seg.EndNode.PositionY);
+                            svg.Append('L');
                         }
+                        Point(svg, seg.EndNode.PositionX - left, top - seg.EndNode.PositionY);
                     }
                     if (path.Closed) svg.Append('Z');
                     else rep.OpenPaths++;
