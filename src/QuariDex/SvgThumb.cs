@@ -37,8 +37,7 @@ namespace QuariDex
         {
             try
             {
-                var doc = XDocument.Parse(svg);
-                var root = doc.Root;
+                var root = XDocument.Parse(svg).Root;
                 if (root == null || root.Name.LocalName != "svg")
                 {
                     return null;
@@ -56,10 +55,10 @@ namespace QuariDex
                 group.Children.Add(new GeometryDrawing(Brushes.Transparent, null, new RectangleGeometry(new Rect(vb[0], vb[1], vb[2], vb[3]))));
 
                 // Matches SVG initial values: black fill, no stroke, width 1, butt caps.
-                Style root0 = new Style { Fill = "#000000", Stroke = "none", StrokeWidth = 1, Cap = PenLineCap.Flat };
+                Style initial = new Style { Fill = "#000000", Stroke = "none", StrokeWidth = 1, Cap = PenLineCap.Flat };
                 foreach (var child in root.Elements())
                 {
-                    Draw(child, root0, group);
+                    Draw(child, initial, group);
                 }
 
                 // Clipping to the viewBox hides anything drawn outside the canvas.
@@ -108,10 +107,10 @@ namespace QuariDex
             switch (name)
             {
                 case "rect":
-                    var rxA = D(Attr(el, "rx") ?? Attr(el, "ry") ?? "0");
+                    var rx = D(Attr(el, "rx") ?? Attr(el, "ry") ?? "0");
                     geom = new RectangleGeometry(
                         new Rect(D(Attr(el, "x") ?? "0"), D(Attr(el, "y") ?? "0"), D(Attr(el, "width")), D(Attr(el, "height"))),
-                        rxA, D(Attr(el, "ry") ?? rxA.ToString(Inv)));
+                        rx, D(Attr(el, "ry") ?? rx.ToString(Inv)));
                     break;
                 case "circle":
                     {
