@@ -1,8 +1,8 @@
 namespace QuariDex {
+  /// <summary>
+  /// Holds the captured artwork as SVG alongside its export report.
+  /// </summary>
   internal sealed class CapturedArt {
-    /// <summary>
-    /// Holds the captured artwork as SVG alongside its export report.
-    /// </summary>
     public string Svg;
     public ExportReport Rep;
   }
